@@ -1,0 +1,10 @@
+namespace WelraTix.DorsaZa.ViewModels
+{
+    public class ScanViewModel : BaseViewModel
+    {
+        public ScanViewModel()
+        {
+            Title = "Authenticate";
+        }
+    }
+}
