@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace CircleSDK.Client
+{
+    public class ApiResponse<T>
+    {
+        public ApiResponse(int statusCode, IDictionary<string, string> headers, T data)
+        {
+            StatusCode = statusCode;
+            Headers = headers;
+            Data = data;
+        }
+
+        public int StatusCode { get; private set; }
+
+        public IDictionary<string, string> Headers { get; private set; }
+
+        public T Data { get; private set; }
+    }
+}

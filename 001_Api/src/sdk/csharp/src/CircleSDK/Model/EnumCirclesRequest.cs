@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace CircleSDK.Model
+{
+    [DataContract]
+    public partial class EnumCirclesRequest
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace CircleSDK.Model
+{
+    [DataContract]
+    public partial class ForegroundRequest
+    {
+        [DataMember(Name="circleId")]
+        public string CircleId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace CircleSDK.Model
+{
+    [DataContract]
+    public partial class JoinTopicRequest
+    {
+        [DataMember(Name="circleId")]
+        public string CircleId { get; set; }
+
+        [DataMember(Name="topicId")]
+        public string TopicId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace CircleSDK.Model
+{
+    [DataContract]
+    public partial class RemoveMemberRequest
+    {
+        [DataMember(Name="circleId")]
+        public string CircleId { get; set; }
+
+        [DataMember(Name="memberId")]
+        public string MemberId { get; set; }
+    }
+}

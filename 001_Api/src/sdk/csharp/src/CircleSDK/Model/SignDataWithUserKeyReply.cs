@@ -1,0 +1,20 @@
+using System.Runtime.Serialization;
+
+namespace CircleSDK.Model
+{
+    [DataContract]
+    public partial class SignDataWithUserKeyReply
+    {
+        public SignDataWithUserKeyReply(ReturnStatus status = default(ReturnStatus), string signature = default(string))
+        {
+            this.Status = status;
+            this.Signature = signature;
+        }
+
+        [DataMember(Name="status")]
+        public ReturnStatus Status { get; set; }
+
+        [DataMember(Name="signature")]
+        public string Signature { get; set; }
+    }
+}
