@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Webkit;
 using WelraTix.Droid;
 using WelraTix.Droid.Renderers;
-using WelraTix.Interfaces;
 using Java.Lang;
 using System;
 using Xamarin.Forms;
