@@ -2556,6 +2556,7 @@ namespace WelraTix.DorsaZa.Views
                 }
 
                 mps.UnlockCodes.Clear();
+                mps.Locked = false;
                 if (!ph.SoMgr.SCU_UploadNewMasterProfile(mps))
                 {
                     returnObj.Status.Result = false;

@@ -1,7 +1,4 @@
-using CircleSDK.Base;
 using CircleSDK.Model;
-using CircleSDK.Rest.V6_5;
-using WelraTix.CircleCapture.Views;
 using EmbedIO;
 using EmbedIO.Routing;
 using EmbedIO.WebApi;

@@ -1,7 +1,6 @@
 using System;
 using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Models;
-using Material;
 using Xamarin.Forms;
 
 namespace WelraTix.DorsaZa.Views

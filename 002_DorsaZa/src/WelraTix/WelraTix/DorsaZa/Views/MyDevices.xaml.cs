@@ -1,6 +1,5 @@
 using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Models;
-using WelraTix.DorsaZa.Views.Shared;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,0 +1,9 @@
+namespace WelraTix.DorsaZa.Base
+{
+    public enum AuthStates
+    {
+        pending,
+        fullfilled,
+        denied
+    }
+}

@@ -1,0 +1,10 @@
+namespace WelraTix.DorsaZa.Base
+{
+    public enum AuthTypes
+    {
+        login,
+        twoFactor,
+        authorization,
+        session
+    }
+}

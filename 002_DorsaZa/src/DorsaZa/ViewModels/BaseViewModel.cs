@@ -1,0 +1,7 @@
+namespace WelraTix.DorsaZa.ViewModels
+{
+    public class BaseViewModel
+    {
+        public string Title { get; set; }
+    }
+}
