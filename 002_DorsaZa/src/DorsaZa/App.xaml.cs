@@ -18,7 +18,13 @@ namespace WelraTix
             InitializeComponent();
             MainPage = new AppShell();
             MessagingCenter.Subscribe<string>(this, ApiCaller.CHANNEL_NAME, (action) => Device.BeginInvokeOnMainThread(() => OnAction(action)));
-            CrossFirebaseCloudMessaging.Current.NotificationReceived += (sender, e) => MessagingCenter.Send(e.Notification.Data["action"], ApiCaller.CHANNEL_NAME);
+            CrossFirebaseCloudMessaging.Current.NotificationReceived -= OnNotificationReceived;
+            CrossFirebaseCloudMessaging.Current.NotificationReceived += OnNotificationReceived;
+        }
+
+        private static void OnNotificationReceived(object sender, FCMNotificationReceivedEventArgs e)
+        {
+            MessagingCenter.Send(e.Notification.Data["action"], ApiCaller.CHANNEL_NAME);
         }
 
         protected override async void OnStart()
@@ -39,8 +45,15 @@ namespace WelraTix
         {
             if (uri.OriginalString.StartsWith("welratix://open/"))
             {
+                if (Shell.Current.Navigation.NavigationStack.LastOrDefault() is CircleBrowser)
+                {
+                    CircleBrowser.LoadUrlFromDeeplink(uri.OriginalString);
+                    return;
+                }
+
+                //NOTE: the new browser page opens the link when it appears
+                CircleBrowser._deepLinkUrl = uri.OriginalString;
                 await Shell.Current.GoToAsync("//BrowserTab/Browser");
-                CircleBrowser.LoadUrlFromDeeplink(uri.OriginalString);
             }
         }
 

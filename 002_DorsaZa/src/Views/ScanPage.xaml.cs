@@ -68,6 +68,7 @@ namespace WelraTix.DorsaZa.Views
             }
 
             CheckButton();
+            SubscribeToAppResumed();
 
             OnAppResume();
         }

@@ -4,7 +4,6 @@ using Android.Content.PM;
 using Android.OS;
 using Plugin.Fingerprint;
 using System;
-using WelraTix.DorsaZa.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using ZXing.Mobile;
@@ -28,22 +27,9 @@ namespace WelraTix.Droid
             MobileBarcodeScanner.Initialize(Application);
             CrossFingerprint.SetCurrentActivityResolver(() => Xamarin.Essentials.Platform.CurrentActivity);
 
-            //NOTE: the browser page isn't made yet: CircleBrowser.OnAppearing opens the link
-            if (Intent.Action == Intent.ActionView)
-            {
-                CircleBrowser._deepLinkUrl = Intent.DataString;
-            }
+            //NOTE: FormsAppCompatActivity hands each welratix://open/ intent (at start and in OnNewIntent) to
+            //      App.OnAppLinkRequestReceived, which hands it to CircleBrowser.LoadUrlFromDeeplink or the new browser page
             LoadApplication(new App());
-        }
-
-        protected override void OnNewIntent(Intent intent)
-        {
-            base.OnNewIntent(intent);
-
-            if (intent.Action == Intent.ActionView)
-            {
-                CircleBrowser.LoadUrlFromDeeplink(intent.DataString);
-            }
         }
 
         public void StartActivity(Intent intent, int requestCode, Action<int, Result, Intent> resultCallback)

@@ -19,6 +19,7 @@ namespace WelraTix.DorsaZa.Views
             InitializeComponent();
             EmailObject = emailObj;
             Email = email.ToLower();
+            lbEmailToVerify.Text = Email;
             SetupView();
         }
 
