@@ -15,7 +15,7 @@ namespace WelraTix.Tests
         public async Task ImportCodeScannedByTheAccountsOtherDevice()
         {
             await StartFresh();
-            string login = null, key = null;
+            string login = null, key = null, publicKey = null;
             string account = await AsPhone(null, async () =>
             {
                 await DorsaZaUtils.WipeUserDevice();
@@ -26,6 +26,7 @@ namespace WelraTix.Tests
                 Assert.True((await ApiCaller.Instance.CallVerifyEmailCode(sent)).processed);
                 login = await SecureStorage.GetAsync("login");
                 key = await SecureStorage.GetAsync("RSAPrivateXMLKey");
+                publicKey = await SecureStorage.GetAsync("RSAPublicXMLKey");
             });
             await Device.InvokeOnMainThreadAsync(DorsaZaUtils.GetUpdatedDorsaZaUser);
 
@@ -43,6 +44,7 @@ namespace WelraTix.Tests
             await WaitForScreen("Your account was imported to this device.");
             Assert.Equal(login, await SecureStorage.GetAsync("login"));
             Assert.Equal(key, await SecureStorage.GetAsync("RSAPrivateXMLKey"));
+            Assert.Equal(publicKey, await SecureStorage.GetAsync("RSAPublicXMLKey"));
             await Tap("backHomeButton");
 
             await OpenSettings("My e-mails");

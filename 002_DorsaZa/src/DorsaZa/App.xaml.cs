@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Plugin.Firebase.Auth;
 using Plugin.Firebase.CloudMessaging;
@@ -99,7 +100,12 @@ namespace WelraTix
             await ApiCaller.Instance.CallHandShake();
             if (user.encryptedPvtKey != null)
             {
-                await SecureStorage.SetAsync("RSAPrivateXMLKey", await DorsaZaUtils.DecryptText(user.encryptedPvtKey));
+                using (var rsa = new RSACryptoServiceProvider())
+                {
+                    rsa.FromXmlString(await DorsaZaUtils.DecryptText(user.encryptedPvtKey));
+                    await SecureStorage.SetAsync("RSAPrivateXMLKey", rsa.ToXmlString(true));
+                    await SecureStorage.SetAsync("RSAPublicXMLKey", rsa.ToXmlString(false));
+                }
             }
 
             await DorsaZaUtils.GetUpdatedDorsaZaUser();
