@@ -16,8 +16,6 @@ namespace WelraTix.DorsaZa.Base
             {
                 handShake = value;
                 SecureStorage.SetAsync("selectedKey", value.selectedKey);
-                SecureStorage.SetAsync("selectedPubKey", value.selectedPubKey);
-                SecureStorage.SetAsync("PvtKeyID", value.PvtKeyID);
             }
         }
     }
