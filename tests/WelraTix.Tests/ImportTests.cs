@@ -14,7 +14,7 @@ namespace WelraTix.Tests
         [Fact]
         public async Task ImportCodeScannedByTheAccountsOtherDevice()
         {
-            await StartFresh();
+            await WaitForPage<RecoverResetAccount>();
             string login = null, key = null, publicKey = null;
             string account = await AsPhone(null, async () =>
             {
@@ -28,10 +28,7 @@ namespace WelraTix.Tests
                 key = await SecureStorage.GetAsync("RSAPrivateXMLKey");
                 publicKey = await SecureStorage.GetAsync("RSAPublicXMLKey");
             });
-            await Device.InvokeOnMainThreadAsync(DorsaZaUtils.GetUpdatedDorsaZaUser);
 
-            await OpenSettings("Recover / Reset account");
-            await WaitForPage<RecoverResetAccount>();
             await TapRow("ChoiceList", "Import or recover an existing account");
             await WaitForPage<DeviceWarning>();
             await Tap("BtnYes");

@@ -152,6 +152,7 @@ namespace WelraTix.DorsaZa.Views {
                     case "ReplaceDevice":
                         Title = "";
                         IsProcessingRecover = true;
+                        if (IsForFirstTime) await Shell.Current.Navigation.PopModalAsync();
                         await Shell.Current.Navigation.PushAsync(new DeviceWarning(PushDeviceCodeGen));
                         IsProcessingRecover = false;
                         break;
