@@ -54,6 +54,13 @@ namespace WelraTix.Tests
         public async Task AddWithCodeSetAsRecoveryAndDelete()
         {
             await StartFresh();
+            var left = await Request(new { type = "2fa", application = "Sample One", question = "Sign in?", email = "ann@mail.example" });
+            await Scan((string)left["url"]);
+            await WaitForScreen("[Register Email]");
+            await Tap("acceptButton");
+            await Tap("denyButton");
+            await WaitForPage<ScanPage>();
+
             await OpenSettings("My e-mails");
             Assert.Contains("No email registered", await WaitForScreen("Add New Email"));
             await Tap("BtnAddEmail");
@@ -72,6 +79,7 @@ namespace WelraTix.Tests
             await Type("edtCodeConfirmation", code);
             await Tap("BtnProcessEmailVerification");
             await WaitForScreen("Email Added");
+            Assert.Equal("pending", await RequestState((string)left["id"]));
             await Tap("backHomeButton");
 
             await OpenSettings("My e-mails");

@@ -38,6 +38,7 @@ namespace WelraTix.DorsaZa.Views
         async void BtnAddEmail_Clicked(object sender, EventArgs e)
         {
             Title = "";
+            ApiTemp.AuthUrl = null;
             await Shell.Current.Navigation.PushAsync(new EmailAdd());
         }
 
