@@ -53,11 +53,6 @@ namespace Plugin.Firebase.CloudMessaging
             }
         }
 
-        public Task<string> GetTokenAsync()
-        {
-            return Task.FromResult(Backend.Token());
-        }
-
         async Task PollAsync()
         {
             while (true)

@@ -4,12 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace Xamarin.Essentials
 {
-    public enum DevicePlatform
-    {
-        Unknown,
-        Android
-    }
-
     public enum DeviceType
     {
         Unknown,
@@ -24,8 +18,6 @@ namespace Xamarin.Essentials
         public static string Model => RuntimeInformation.OSDescription;
 
         public static string VersionString => Environment.OSVersion.Version.ToString();
-
-        public static DevicePlatform Platform => DevicePlatform.Android;
 
         public static DeviceType DeviceType => DeviceType.Physical;
     }

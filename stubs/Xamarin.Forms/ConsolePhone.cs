@@ -15,7 +15,6 @@ namespace Xamarin.Forms
         public const string Android = "Android";
 
         public static string RuntimePlatform => Android;
-        public static bool IsInvokeRequired => !UiThread.IsCurrent;
 
         public static void BeginInvokeOnMainThread(Action action)
         {
@@ -209,11 +208,6 @@ namespace Xamarin.Forms.Platform
             running = false;
         }
 
-        public static Task SleepAsync()
-        {
-            return Device.InvokeOnMainThreadAsync(() => Application.Current.OnSleep());
-        }
-
         public static Task ResumeAsync()
         {
             return Device.InvokeOnMainThreadAsync(() => Application.Current.OnResume());
@@ -392,7 +386,6 @@ namespace Xamarin.Forms.Platform
                 input = inputs.Count == 1 ? inputs[0] : throw new InvalidOperationException("No single entry for " + arg);
             }
             input.Text = text;
-            (input as Entry)?.SendCompleted();
             (input as SearchBar)?.OnSearchButtonPressed();
         }
 

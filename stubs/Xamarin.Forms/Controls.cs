@@ -162,49 +162,15 @@ namespace Xamarin.Forms
         }
     }
 
-    public class TextChangedEventArgs : EventArgs
-    {
-        public TextChangedEventArgs(string oldTextValue, string newTextValue)
-        {
-            OldTextValue = oldTextValue;
-            NewTextValue = newTextValue;
-        }
-
-        public string OldTextValue { get; }
-        public string NewTextValue { get; }
-    }
-
     public class InputView : View
     {
-        private string text;
-
         public string Placeholder { get; set; }
 
-        public string Text
-        {
-            get { return text; }
-            set
-            {
-                var old = text;
-                text = value;
-                if (old != value)
-                {
-                    TextChanged?.Invoke(this, new TextChangedEventArgs(old, value));
-                }
-            }
-        }
-
-        public event EventHandler<TextChangedEventArgs> TextChanged;
+        public string Text { get; set; }
     }
 
     public class Entry : InputView
     {
-        public event EventHandler Completed;
-
-        public void SendCompleted()
-        {
-            Completed?.Invoke(this, EventArgs.Empty);
-        }
     }
 
     public class SearchBar : InputView
@@ -302,11 +268,6 @@ namespace Xamarin.Forms
 
     public class DataTemplate
     {
-        public DataTemplate(Type type)
-        {
-            LoadTemplate = () => Activator.CreateInstance(type);
-        }
-
         public DataTemplate(Func<object> loadTemplate)
         {
             LoadTemplate = loadTemplate;

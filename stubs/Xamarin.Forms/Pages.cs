@@ -256,7 +256,6 @@ namespace Xamarin.Forms
         private Page page;
 
         public object Content { get; set; }
-        public DataTemplate ContentTemplate { get; set; }
 
         internal Page Page
         {
@@ -264,7 +263,7 @@ namespace Xamarin.Forms
             {
                 if (page == null)
                 {
-                    page = Content as Page ?? ContentTemplate?.CreateContent() as Page;
+                    page = Content as Page;
                     Adopt(page);
                 }
                 return page;
@@ -321,18 +320,6 @@ namespace Xamarin.Forms
         {
             get { return current ?? Items.FirstOrDefault(); }
             set { ConsolePhone.Transition(() => current = value); }
-        }
-
-        public static implicit operator ShellItem(ShellSection section)
-        {
-            var item = new TabBar();
-            item.Items.Add(section);
-            return item;
-        }
-
-        public static implicit operator ShellItem(ShellContent content)
-        {
-            return (ShellSection)content;
         }
     }
 

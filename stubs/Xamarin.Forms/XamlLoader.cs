@@ -208,10 +208,6 @@ namespace Xamarin.Forms.Xaml
                 }
                 return array;
             }
-            if (xaml.Name.NamespaceName == FormsNs && name == "OnPlatform")
-            {
-                return OnPlatform(xaml);
-            }
             var resolved = (IsX(xaml.Name.NamespaceName) ? Type.GetType("System." + name) : ResolveType(xaml.Name.NamespaceName, name)) ?? throw Error(xaml, "Unknown type " + xaml.Name);
             if (resolved == typeof(DataTemplate))
             {
@@ -239,21 +235,6 @@ namespace Xamarin.Forms.Xaml
                 }
                 return created;
             });
-        }
-
-        private object OnPlatform(XElement xaml)
-        {
-            var typeName = XNs.Select(ns => (string)xaml.Attribute(XName.Get("TypeArguments", ns))).FirstOrDefault(t => t != null);
-            var type = typeName == null ? typeof(object) : ResolveTypeName(typeName, xaml);
-            foreach (var on in xaml.Elements().Where(e => e.Name.LocalName == "On"))
-            {
-                if (((string)on.Attribute("Platform")).Split(',').Any(p => p.Trim() == Device.RuntimePlatform))
-                {
-                    var value = on.Attribute("Value") is XAttribute attribute ? Value(attribute.Value, on) : Create(on.Elements().First());
-                    return value == unset ? value : XamlConvert.To(value, type);
-                }
-            }
-            return xaml.Attribute("Default") is XAttribute fallback ? XamlConvert.To(Value(fallback.Value, xaml), type) : unset;
         }
 
         private void SetAttribute(object target, XElement xaml, XAttribute attribute)
@@ -437,7 +418,7 @@ namespace Xamarin.Forms.Xaml
 
         private object Value(string text, XElement xaml)
         {
-            return text.StartsWith("{") && !text.StartsWith("{}") ? Evaluate(text, xaml) : text.StartsWith("{}") ? text.Substring(2) : text;
+            return text.StartsWith("{") ? Evaluate(text, xaml) : text;
         }
 
         private object Evaluate(string text, XElement xaml)
@@ -471,8 +452,6 @@ namespace Xamarin.Forms.Xaml
                     return owner.GetField(member)?.GetValue(null) ?? owner.GetProperty(member)?.GetValue(null);
                 case "x:Type":
                     return ResolveTypeName(first ?? named["TypeName"], xaml);
-                case "x:Null":
-                    return null;
                 case "StaticResource":
                     return Resource(first ?? named["Key"]) ?? throw Error(xaml, "No resource " + first);
                 case "DynamicResource":
@@ -481,8 +460,6 @@ namespace Xamarin.Forms.Xaml
                     return new Binding(named.TryGetValue("Path", out var path) ? path : first ?? ".");
                 case "OnPlatform":
                     return named.TryGetValue(Device.RuntimePlatform, out var value) || named.TryGetValue("Default", out value) ? Value(value, xaml) : unset;
-                case "DataTemplate":
-                    return new DataTemplate(ResolveTypeName(first, xaml));
                 default:
                     throw Error(xaml, "Unknown markup extension " + name);
             }

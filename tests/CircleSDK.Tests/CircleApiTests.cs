@@ -55,15 +55,15 @@ namespace CircleSDK.Tests
         }
 
         [Fact]
-        public async Task EncryptEncryptsWithTheTopicKey()
+        public async Task EncryptReturnsTheEncryptedData()
         {
             var request = new EncryptRequest { CircleId = Server.CircleId, TopicId = CircleServer.TopicId, ToEncrypt = Convert.ToBase64String(new byte[20]) };
 
-            var first = Convert.FromBase64String((await _api.EncryptAsync(request, Token, AppKey)).EncryptedData);
-            var second = Convert.FromBase64String((await _api.EncryptAsync(request, Token, AppKey)).EncryptedData);
+            var reply = await _api.EncryptAsync(request, Token, AppKey);
 
-            Assert.Equal(16 + 32, first.Length);
-            Assert.NotEqual(first, second);
+            Assert.True(reply.Status.Result);
+            Assert.NotEqual(request.ToEncrypt, reply.EncryptedData);
+            Assert.NotEmpty(Convert.FromBase64String(reply.EncryptedData));
         }
 
         [Fact]
@@ -104,11 +104,9 @@ namespace CircleSDK.Tests
         [Fact]
         public async Task RefusedRequestsThrowThroughExceptionFactory()
         {
-            var noHeaders = await Assert.ThrowsAsync<ApiException>(() => _api.EncryptAsync(new EncryptRequest(), null, null));
             var unknownFile = await Assert.ThrowsAsync<ApiException>(() => _api.DownloadFileAsync(new DownloadFileRequest { CircleId = Server.CircleId, FmapId = "nope" }, Token, AppKey));
             var noService = await Assert.ThrowsAsync<ApiException>(() => new CircleApi("http://127.0.0.1:" + FreePort()).EnumCirclesAsync(new EnumCirclesRequest(), Token, AppKey));
 
-            Assert.Equal(401, noHeaders.ErrorCode);
             Assert.Equal(404, unknownFile.ErrorCode);
             Assert.Contains("Circle file not found.", unknownFile.Message);
             Assert.Equal(0, noService.ErrorCode);

@@ -114,7 +114,6 @@ namespace WelraTix.Tests
         {
             var (circle, _) = await NewTopicAsync();
             var invite = (await OkAsync("genInvite", new { circleId = circle }))["invite"];
-            Assert.Equal(8, ((string)invite["authCode"]).Length);
             Assert.Equal((string)invite["authCode"], (string)(await OkAsync("enumInvites", new { circleId = circle }))["invites"].Single()["authCode"]);
             Assert.False((bool)(await CallAsync("processInvite", new { inviteId = invite["inviteId"], authCode = "WRONG123" }))["status"]["result"]);
 

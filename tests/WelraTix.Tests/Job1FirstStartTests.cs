@@ -26,7 +26,7 @@ namespace WelraTix.Tests
             await TapRow("SettingsList", "Recover / Reset account");
             await WaitForPage<RecoverResetAccount>();
             await TapRow("ChoiceList", "Start Fresh - New Account");
-            Assert.Contains("Setup Completed", await WaitForScreen("Setup Completed"));
+            await WaitForScreen("Setup Completed");
             Assert.Contains(Prompts, p => p.StartsWith("Confirm Start Fresh?"));
             Assert.NotEqual(login, await SecureStorage.GetAsync("login"));
             Assert.Equal(await SecureStorage.GetAsync("deviceKey"), ApiState.CurrentAuthUserInfo.devices.Single().deviceID);

@@ -82,7 +82,7 @@ namespace WelraTix.Tests
         }
 
         [Fact]
-        public async Task DeviceAndForeignCodesAreRefused()
+        public async Task DeviceForeignAndUnknownCodesAreRefused()
         {
             await StartFresh();
             await Scan("importAbCdEf0123456789abcdef01|dev-1");
@@ -90,6 +90,8 @@ namespace WelraTix.Tests
             await Scan("https://login.other.example/login/abc");
             await WaitForPrompt("This code is not valid for this app");
             Assert.IsType<ScanPage>(await UI(() => ConsolePhone.CurrentPage));
+            await Scan("https://login.sample-one.example/login/no-such-request");
+            await WaitForPrompt("This code is not valid or has expired");
         }
     }
 }
