@@ -18,6 +18,11 @@ namespace CircleApiExample
 
             var circles = await api.EnumCirclesAsync(new EnumCirclesRequest(), Token, AppKey);
             Print("enumCircles", circles);
+            if (circles.CircleMeta == null || circles.CircleMeta.Count == 0)
+            {
+                Console.WriteLine("No circles: the other calls need a circle id.");
+                return;
+            }
             var circleId = circles.CircleMeta[0].CircleId;
 
             Print("enumCircleMembers", await api.EnumCircleMembersAsync(new EnumCircleMembersRequest { CircleId = circleId }, Token, AppKey));

@@ -36,7 +36,7 @@ namespace Xamarin.Forms
         public async Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
         {
             var choices = buttons.Concat(new[] { destruction, cancel }).Where(c => c != null).ToArray();
-            return await ConsolePhone.AskAsync(title, choices) ?? cancel;
+            return await ConsolePhone.AskAsync(title, choices);
         }
 
         protected virtual void OnAppearing()

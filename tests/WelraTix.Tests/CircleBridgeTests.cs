@@ -60,6 +60,12 @@ namespace WelraTix.Tests
             var noTopic = (await CallAsync("enumFiles", new { circleId = circle, topicId = "no-such-topic" }))["status"];
             Assert.Equal("False|3|Topic not found.", $"{noTopic["result"]}|{noTopic["errorCode"]}|{noTopic["message"]}");
             Assert.Null(await CallAsync("noSuchAction", new { circleId = circle }));
+            var browser = await UI(() => (CircleBrowser)ConsolePhone.CurrentPage);
+            Assert.False(browser.HandleAction("circle://enumCircles"));
+            Assert.False(browser.HandleAction("circle://enumCircles/p1"));
+            var badKey = "bearer " + new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: new[] { new Claim("unique_name", "c"), new Claim("gender", "AAAA") }));
+            var locked = (await CallAsync("lockUser", new { circleId = circle, numberOfCodes = 1 }, badKey))["status"];
+            Assert.Equal("False|Invalid public key.  Unable to encrypt.", $"{locked["result"]}|{locked["message"]}");
             Assert.StartsWith("Error: ", (string)(await NavigateAsync("enumTopics", "{\"headers\":{"))["error"]);
         }
 

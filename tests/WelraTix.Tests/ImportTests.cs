@@ -32,13 +32,17 @@ namespace WelraTix.Tests
             await TapRow("ChoiceList", "Import or recover an existing account");
             await WaitForPage<DeviceWarning>();
             await Tap("BtnYes");
-            await WaitForPage<DeviceCodeGen>();
+            var codePage = await WaitForPage<DeviceCodeGen>();
             string code = await WaitFor(() => (ConsolePhone.CurrentPage.FindByName<ContentView>("QrCode").Content as ZXingBarcodeImageView)?.BarcodeValue, "import code");
             Assert.StartsWith("import", code);
             Assert.Contains("QR: " + code, await WaitForScreen("Refreshing in"));
 
             await AsPhone(account, async () => Assert.True((await ApiCaller.Instance.CallSendImportDetails(code)).processed));
             await WaitForScreen("Your account was imported to this device.");
+            // the code page is covered: its timer stops refreshing
+            var refresh = await UI(() => codePage.FindByName<Label>("RefreshLabel").Text);
+            await Task.Delay(1500);
+            Assert.Equal(refresh, await UI(() => codePage.FindByName<Label>("RefreshLabel").Text));
             Assert.Equal(login, await SecureStorage.GetAsync("login"));
             Assert.Equal(key, await SecureStorage.GetAsync("RSAPrivateXMLKey"));
             Assert.Equal(publicKey, await SecureStorage.GetAsync("RSAPublicXMLKey"));

@@ -4,6 +4,7 @@ using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace WelraTix.Tests
@@ -15,6 +16,13 @@ namespace WelraTix.Tests
         {
             Assert.Contains("Start Fresh - New Account", await WaitForScreen("=== Please Select [RecoverResetAccount]"));
 
+            // the server can't be reached: the wipe fails, the error shows and the choices come back
+            System.Environment.SetEnvironmentVariable("FIREBASE_BACKEND_URL", "http://127.0.0.1:1/");
+            await TapRow("ChoiceList", "Start Fresh - New Account");
+            await WaitForPrompt("Whoops");
+            Assert.False(RecoverResetAccount.IsProcessingRecover);
+            System.Environment.SetEnvironmentVariable("FIREBASE_BACKEND_URL", BackendUrl);
+
             await StartFresh();
             Assert.Contains("[Scan to Start]", await Screen());
             string login = await SecureStorage.GetAsync("login");
@@ -25,6 +33,11 @@ namespace WelraTix.Tests
             await UI(() => Shell.Current.GoToAsync("//Settings"));
             await TapRow("SettingsList", "Recover / Reset account");
             await WaitForPage<RecoverResetAccount>();
+            var answer = ConsolePhone.Answer;
+            ConsolePhone.Answer = (question, choices) => null;
+            await TapRow("ChoiceList", "Start Fresh - New Account");
+            Assert.False(RecoverResetAccount.IsProcessingRecover);
+            ConsolePhone.Answer = answer;
             await TapRow("ChoiceList", "Start Fresh - New Account");
             await WaitForScreen("Setup Completed");
             Assert.Contains(Prompts, p => p.StartsWith("Confirm Start Fresh?"));

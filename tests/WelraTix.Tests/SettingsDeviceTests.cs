@@ -4,6 +4,7 @@ using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace WelraTix.Tests
@@ -37,6 +38,13 @@ namespace WelraTix.Tests
             Assert.Equal(2, ApiState.CurrentAuthUserInfo.devices.Count);
             await TapItem("MyDevicesList", "Another device");
             await WaitForPage<DeviceDetails>();
+            // the confirmation dismissed without a choice keeps the device
+            var answer = ConsolePhone.Answer;
+            ConsolePhone.Answer = (question, choices) => null;
+            await Tap("BtnDeleteDevice");
+            await WaitFor(() => ConsolePhone.CurrentPage.FindByName<Button>("BtnDeleteDevice").IsEnabled, "button enabled");
+            Assert.Equal(2, ApiState.CurrentAuthUserInfo.devices.Count);
+            ConsolePhone.Answer = answer;
             await Tap("BtnDeleteDevice");
             await WaitForPage<MyDevices>();
             Assert.DoesNotContain("Another device", await WaitForScreen("This device"));

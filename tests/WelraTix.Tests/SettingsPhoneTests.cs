@@ -1,6 +1,8 @@
 using System.Threading.Tasks;
 using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace WelraTix.Tests
@@ -26,6 +28,13 @@ namespace WelraTix.Tests
             await WaitForPage<SettingsPage>();
             await OpenSettings("My phone #");
             Assert.Contains("+1 555 010 0200", await WaitForScreen("Delete Phone #"));
+            // the confirmation dismissed without a choice keeps the phone
+            var answer = ConsolePhone.Answer;
+            ConsolePhone.Answer = (question, choices) => null;
+            await Tap("BtnAddPhone");
+            await WaitFor(() => ConsolePhone.CurrentPage.FindByName<Button>("BtnAddPhone").IsEnabled, "button enabled");
+            Assert.Single(ApiState.CurrentAuthUserInfo.phones);
+            ConsolePhone.Answer = answer;
             await Tap("BtnAddPhone");
             Assert.Contains("No phone registered", await WaitForScreen("Add New Phone #"));
             Assert.Contains(Prompts, p => p == "Confirm DELETE?");

@@ -25,7 +25,10 @@ namespace WelraTix
 
         private static void OnNotificationReceived(object sender, FCMNotificationReceivedEventArgs e)
         {
-            MessagingCenter.Send(e.Notification.Data["action"], ApiCaller.CHANNEL_NAME);
+            if (e.Notification.Data.TryGetValue("action", out var action))
+            {
+                MessagingCenter.Send(action, ApiCaller.CHANNEL_NAME);
+            }
         }
 
         protected override async void OnStart()

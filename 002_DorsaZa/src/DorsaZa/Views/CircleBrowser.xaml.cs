@@ -305,12 +305,16 @@ namespace WelraTix.DorsaZa.Views
             url = url.Substring("circle://".Length);
 
             var firstSlash = url.IndexOf('/');
-            if (!Enum.TryParse(url.Substring(0, firstSlash), out CircleServiceAction threadAction))
+            if (firstSlash < 0 || !Enum.TryParse(url.Substring(0, firstSlash), out CircleServiceAction threadAction))
             {
                 return false;
             }
 
             var secondSlash = url.IndexOf('/', firstSlash + 1);
+            if (secondSlash < 0)
+            {
+                return false;
+            }
             var promiseId = url.Substring(firstSlash + 1, secondSlash - firstSlash - 1);
 
             //NOTE: Single chatter for the current thread....
@@ -534,7 +538,7 @@ namespace WelraTix.DorsaZa.Views
                             break;
 
                         default:
-                            return false; ;
+                            throw new NotSupportedException(threadAction + " is not supported");
                     }
 
                     if(null != jsReturnObj)
@@ -1353,7 +1357,7 @@ namespace WelraTix.DorsaZa.Views
                 }
                 catch (Exception e)
                 {
-                    returnObj.Status.Result = true;
+                    returnObj.Status.Result = false;
                     returnObj.Status.Message = e.Message;
                 }
 
@@ -1403,7 +1407,7 @@ namespace WelraTix.DorsaZa.Views
                 }
                 catch (Exception e)
                 {
-                    returnObj.Status.Result = true;
+                    returnObj.Status.Result = false;
                     returnObj.Status.Message = e.Message;
                 }
 
@@ -2143,8 +2147,8 @@ namespace WelraTix.DorsaZa.Views
 
                         var pInfo = new ProfileInfo()
                         {
-                            ProfileId = mps.MasterProfileID,
-                            UserName = mps.MasterProfileUserName,
+                            ProfileId = mps?.MasterProfileID ?? p,
+                            UserName = mps?.MasterProfileUserName ?? "",
                             DisplayName = mps?.MasterProfileDisplayName ?? "",
                         };
 
@@ -2380,15 +2384,6 @@ namespace WelraTix.DorsaZa.Views
                 //NOTE: normally can only run back 3 sec accumulation period for state change, etc.  Otherwise it normally passed
                 //to the masters to control...
 
-                mps.Locked = true;
-
-                if (mps.UnlockCodes == null)
-                {
-                    mps.UnlockCodes = new List<string>();
-                }
-                mps.UnlockCodes.Clear();
-
-
                 //NOTE: Check to see if the user has invoked one of their bounded CoT services to validate the action
                 //NOTE: Circle is designed for a central DevSecOps service that abstracts circle central services for a tenant, or multiple tenant design.  Good enough before kernel implementations
                 //NOTE: and unumbered, signed approvals.
@@ -2426,6 +2421,7 @@ namespace WelraTix.DorsaZa.Views
                                 catch (Exception ee)
                                 {
                                     log.Info("ImportSubjectPublicKeyInfo failed. " + ee.Message);
+                                    throw;
                                 }
                             }
                         }
@@ -2443,6 +2439,14 @@ namespace WelraTix.DorsaZa.Views
                     returnObj.Status.Message = "Invalid public key.  Unable to encrypt.";
                     return returnObj;
                 }
+
+                mps.Locked = true;
+
+                if (mps.UnlockCodes == null)
+                {
+                    mps.UnlockCodes = new List<string>();
+                }
+                mps.UnlockCodes.Clear();
 
                 for (int i = 0; i < requestObj.NumberOfCodes; i++)
                 {
@@ -2478,9 +2482,8 @@ namespace WelraTix.DorsaZa.Views
                         cotReq.EncryptedCodes.AddRange(returnObj.EncryptedUnlockCodes);
 
                         // Call CoT from here
-                        var client = new HttpClient();
                         var content = new StringContent(JsonConvert.SerializeObject(cotReq), Encoding.UTF8, "application/json");
-                        var response = client.PostAsync("https://notify.example/api/Send/processcot", content);
+                        var response = _httpClient.PostAsync("https://notify.example/api/Send/processcot", content);
                         var resJson = response.Result.Content.ReadAsStringAsync().Result;
                         var res = JsonConvert.DeserializeObject<CoTResult>(resJson);
                         foreach (var result in res.Results)

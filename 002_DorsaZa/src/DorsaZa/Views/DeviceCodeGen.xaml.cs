@@ -31,8 +31,22 @@ namespace WelraTix.DorsaZa.Views
             LocalTimer.Start();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            LocalTimer.Start();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            LocalTimer.Stop();
+        }
+
         private async void LocalTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            if (IsRefreshingCode)
+                return;
             if (TimeToRefresh == 0)
             {
                 CurrentCode = null;

@@ -46,6 +46,8 @@ namespace WelraTix.DorsaZa.Views
             }
             catch(Exception)
             {
+                AutoChange = true;
+                securitySwitch.IsToggled = ApiSettings.RequireDeviceSecurity;
                 DorsaZaUtils.ShowError("Not Allowed", "Please try again.");
             }
         }

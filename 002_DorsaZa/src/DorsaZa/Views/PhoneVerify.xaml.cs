@@ -72,7 +72,7 @@ namespace WelraTix.DorsaZa.Views
                     try
                     {
                         EnableButtons(true);
-                        await DisplayAlert("OOps", "Something went wrong. " + response.error, "OK");
+                        await DisplayAlert("OOps", "Something went wrong. " + response?.error, "OK");
                     }
                     catch (Exception)
                     {

@@ -16,7 +16,9 @@ namespace WelraTix.Droid.Renderers
         public WelraTixViewRenderer(Context context) : base(context)
         {
             this.mContext = context as Activity;
+#if DEBUG
             Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
         }
 
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
@@ -100,7 +102,12 @@ namespace WelraTix.Droid.Renderers
             {
                 mContext.RunOnUiThread(() =>
                 {
-                    request.Grant(request.GetResources());
+                    new AlertDialog.Builder(mContext)
+                        .SetMessage(request.Origin + " wants to use " + string.Join(", ", request.GetResources()))
+                        .SetPositiveButton("Allow", (s, e) => request.Grant(request.GetResources()))
+                        .SetNegativeButton("Deny", (s, e) => request.Deny())
+                        .SetCancelable(false)
+                        .Show();
                 });
             }
         }

@@ -51,9 +51,10 @@ namespace WelraTix.DorsaZa.Views
 					await DisplayAlert("OOps", "Something went wrong. Please double check your email and try again.", "OK");
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
 				EnableButtons(true);
+				await DisplayAlert("OOps", "Something went wrong. " + ex.Message, "OK");
 			}
 
 

@@ -35,7 +35,7 @@ namespace WelraTix.DorsaZa.Views
         protected override bool OnBackButtonPressed()
         {
             BackPressed();
-            return base.OnBackButtonPressed();
+            return true;
         }
 
         private async void BackPressed()

@@ -57,9 +57,10 @@ namespace WelraTix.DorsaZa.Views
                         "OK");
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // ignored
+                EnableButtons(true);
+                await DisplayAlert("OOps", "Something went wrong. " + ex.Message, "OK");
             }
         }
     }

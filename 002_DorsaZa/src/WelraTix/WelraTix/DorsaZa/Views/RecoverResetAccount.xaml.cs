@@ -40,6 +40,7 @@ namespace WelraTix.DorsaZa.Views {
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            LeftScreen = false;
             ShowLoading(false);
             Title = "Please Select";
         }
@@ -119,7 +120,7 @@ namespace WelraTix.DorsaZa.Views {
                         if (!IsForFirstTime)
                         {
                             var answer = await DisplayActionSheet("Confirm Start Fresh? This operation will reset your account.", "No, Cancel", "Yes, Start Fresh");
-                            if (answer == "No, Cancel")
+                            if (answer != "Yes, Start Fresh")
                                 return;
                         }
                         IsProcessingRecover = true;
@@ -147,7 +148,12 @@ namespace WelraTix.DorsaZa.Views {
                                 }
                             });
 
-                        });
+                        }).ContinueWith(t =>
+                        {
+                            IsProcessingRecover = false;
+                            ShowLoading(false);
+                            DorsaZaUtils.ShowError("Whoops", t.Exception.InnerException.Message);
+                        }, TaskContinuationOptions.OnlyOnFaulted);
                         break;
                     case "ReplaceDevice":
                         Title = "";
@@ -162,7 +168,8 @@ namespace WelraTix.DorsaZa.Views {
             }
             catch (Exception ex)
             {
-                DorsaZaUtils.ShowError("Whoops", "We are building this section. It will be done for the final release.");
+                IsProcessingRecover = false;
+                DorsaZaUtils.ShowError("Whoops", ex.Message);
             }
         }
     }

@@ -57,12 +57,12 @@ namespace WelraTix.DorsaZa.Views
         void EnableButtons(bool enable)
         {
             BtnAddPhone.IsEnabled = enable;
-            BtnAddPhone.BackgroundColor = enable ? Color.FromHex("#3EBAB6") : Color.LightGray;
+            BtnAddPhone.BackgroundColor = enable ? (ApiState.CurrentAuthUserInfo.phones.Count > 0 ? Color.Red : Color.FromHex("#3EBAB6")) : Color.LightGray;
         }
 
         async void BtnAddPhone_onClicked(object sender, EventArgs e)
         {
-            if (ApiState.CurrentAuthUserInfo.phones.Count == 1)
+            if (ApiState.CurrentAuthUserInfo.phones.Count > 0)
             {
                 EnableButtons(false);
                 await DeletePhone();
@@ -103,7 +103,7 @@ namespace WelraTix.DorsaZa.Views
         {
             var result = await DisplayActionSheet("Confirm DELETE?", "No, Cancel", "Yes, delete it");
 
-            if (result == "No, Cancel")
+            if (result != "Yes, delete it")
             {
                 EnableButtons(true);
                 return;

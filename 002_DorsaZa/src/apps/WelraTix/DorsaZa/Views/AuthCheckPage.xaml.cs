@@ -129,7 +129,7 @@ namespace WelraTix.DorsaZa.Views
                 LoadingScreen.IsVisible = false;
                 MainStack.IsVisible = true;
                 buttonsFrame.IsVisible = true;
-                if(IsMissingInfo() || isLogin)
+                if(await IsMissingInfo() || isLogin)
                 {
                     // phone or email is missing, do not bother to set following info
                     return;
@@ -182,24 +182,24 @@ namespace WelraTix.DorsaZa.Views
             }
         }
 
-        private bool IsMissingInfo()
+        private async Task<bool> IsMissingInfo()
         {
 
             var userState = ApiState.CurrentAuthUserInfo;
             
             // grab user emails
             var userEmails = new System.Collections.Generic.List<string>(); ;
-            userState.emails.ForEach(async email => {
+            foreach (var email in userState.emails) {
                 var e = await email.getDecryptedEmail();
                 userEmails.Add(e);
-            });
+            }
                         
             // grab user phones
             var userPhones = new System.Collections.Generic.List<string>(); ;
-            userState.phones.ForEach(async phone => {
+            foreach (var phone in userState.phones) {
                 var e = await phone.getDecryptedPhone();
                 userPhones.Add(e);
-            });
+            }
 
             // find if we need to show error for:
             var showErrorEmail = false;
@@ -679,9 +679,10 @@ namespace WelraTix.DorsaZa.Views
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-                        
+                        EnableButtons(true);
+                        await DisplayAlert("OOps", "Something went wrong. " + ex.Message, "OK");
                     }
 
 

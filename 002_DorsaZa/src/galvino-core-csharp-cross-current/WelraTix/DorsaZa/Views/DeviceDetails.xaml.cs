@@ -27,7 +27,7 @@ namespace WelraTix.DorsaZa.Views
             var action = await DisplayActionSheet("Confirm WIPE and DELETE?",
                  "No, Cancel",
                  "Yes, Wipe and Delete it");
-            if (action == "No, Cancel")
+            if (action != "Yes, Wipe and Delete it")
             {
                 EnableButtons(true);
                 return;
