@@ -4,7 +4,6 @@ using WelraTix.DorsaZa.Base;
 using WelraTix.DorsaZa.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform;
 using Xunit;
 
 namespace WelraTix.Tests
@@ -33,11 +32,10 @@ namespace WelraTix.Tests
             await UI(() => Shell.Current.GoToAsync("//Settings"));
             await TapRow("SettingsList", "Recover / Reset account");
             await WaitForPage<RecoverResetAccount>();
-            var answer = ConsolePhone.Answer;
-            ConsolePhone.Answer = (question, choices) => null;
+            Dismiss = true;
             await TapRow("ChoiceList", "Start Fresh - New Account");
             Assert.False(RecoverResetAccount.IsProcessingRecover);
-            ConsolePhone.Answer = answer;
+            Dismiss = false;
             await TapRow("ChoiceList", "Start Fresh - New Account");
             await WaitForScreen("Setup Completed");
             Assert.Contains(Prompts, p => p.StartsWith("Confirm Start Fresh?"));

@@ -33,6 +33,7 @@ namespace WelraTix.Tests
         protected App App;
         protected readonly List<string> Prompts = new List<string>();
         protected Func<string, string[], string> OnPrompt;
+        protected bool Dismiss;   //NOTE: while set, each question is dismissed without a choice
         protected string Camera;
 
         static string StartBackend()
@@ -76,7 +77,7 @@ namespace WelraTix.Tests
                 {
                     Prompts.Add(question);
                 }
-                return OnPrompt?.Invoke(question, choices) ?? (question.StartsWith("Camera") ? Camera : choices.FirstOrDefault());
+                return Dismiss ? null : OnPrompt?.Invoke(question, choices) ?? (question.StartsWith("Camera") ? Camera : choices.FirstOrDefault());
             };
             ApiTemp.AuthUrl = null;
             ApiTemp.IsRecovery = false;

@@ -39,12 +39,11 @@ namespace WelraTix.Tests
             await TapItem("MyDevicesList", "Another device");
             await WaitForPage<DeviceDetails>();
             // the confirmation dismissed without a choice keeps the device
-            var answer = ConsolePhone.Answer;
-            ConsolePhone.Answer = (question, choices) => null;
+            Dismiss = true;
             await Tap("BtnDeleteDevice");
             await WaitFor(() => ConsolePhone.CurrentPage.FindByName<Button>("BtnDeleteDevice").IsEnabled, "button enabled");
             Assert.Equal(2, ApiState.CurrentAuthUserInfo.devices.Count);
-            ConsolePhone.Answer = answer;
+            Dismiss = false;
             await Tap("BtnDeleteDevice");
             await WaitForPage<MyDevices>();
             Assert.DoesNotContain("Another device", await WaitForScreen("This device"));

@@ -29,12 +29,11 @@ namespace WelraTix.Tests
             await OpenSettings("My phone #");
             Assert.Contains("+1 555 010 0200", await WaitForScreen("Delete Phone #"));
             // the confirmation dismissed without a choice keeps the phone
-            var answer = ConsolePhone.Answer;
-            ConsolePhone.Answer = (question, choices) => null;
+            Dismiss = true;
             await Tap("BtnAddPhone");
             await WaitFor(() => ConsolePhone.CurrentPage.FindByName<Button>("BtnAddPhone").IsEnabled, "button enabled");
             Assert.Single(ApiState.CurrentAuthUserInfo.phones);
-            ConsolePhone.Answer = answer;
+            Dismiss = false;
             await Tap("BtnAddPhone");
             Assert.Contains("No phone registered", await WaitForScreen("Add New Phone #"));
             Assert.Contains(Prompts, p => p == "Confirm DELETE?");
