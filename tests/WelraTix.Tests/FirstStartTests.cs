@@ -8,7 +8,7 @@ using Xunit;
 
 namespace WelraTix.Tests
 {
-    public class Job1FirstStartTests : PhoneFixture
+    public class FirstStartTests : PhoneFixture
     {
         [Fact]
         public async Task FirstStartThenStartFreshFromSettings()

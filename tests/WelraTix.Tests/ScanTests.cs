@@ -5,7 +5,7 @@ using Xunit;
 
 namespace WelraTix.Tests
 {
-    public class Job2ScanTests : PhoneFixture
+    public class ScanTests : PhoneFixture
     {
         [Fact]
         public async Task LoginScannedAcceptedThenFromClipboardDenied()

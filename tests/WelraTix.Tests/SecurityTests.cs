@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WelraTix.Tests
 {
-    public class Job7SecurityTests : PhoneFixture
+    public class SecurityTests : PhoneFixture
     {
         [Fact]
         public async Task LoginVerificationOffSendsAtOnce()
