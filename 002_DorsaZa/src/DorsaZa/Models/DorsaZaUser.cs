@@ -74,8 +74,7 @@ namespace WelraTix.DorsaZa.Models
                 isPhysicalDevice = DeviceInfo.DeviceType == DeviceType.Physical
             };
 
-            var deviceKey = await DorsaZaUtils.GetFromSecureStore("deviceKey");
-            deviceInfo.deviceID = deviceKey;
+            deviceInfo.deviceID = await DorsaZaUtils.GetFromSecureStore("deviceKey");
 
             return deviceInfo;
         }

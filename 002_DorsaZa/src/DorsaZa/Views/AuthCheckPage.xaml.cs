@@ -102,7 +102,7 @@ namespace WelraTix.DorsaZa.Views
                 bool isAuthorization = CurrentAuthObject.type == AuthTypes.authorization;
                 var contractIssuedAt = new DateTime() ;
 
-                if (isLogin == true)
+                if (isLogin)
                 {
                     // it's a login auth obj
 
@@ -207,17 +207,17 @@ namespace WelraTix.DorsaZa.Views
             var showErrorAuthorized = false;
 
             // regular type of auth
-            var authorizationType = CurrentAuthObject.type == AuthTypes.authorization;
+            var isAuthorization = CurrentAuthObject.type == AuthTypes.authorization;
             var isTwoFactor = CurrentAuthObject.type == AuthTypes.twoFactor;
 
-            if(!authorizationType && !isTwoFactor)
+            if(!isAuthorization && !isTwoFactor)
             {
                 // stop here, missing fields is allowed for login
                 return false;
             }
 
             // is authorization type
-            if (authorizationType)
+            if (isAuthorization)
             {
 
                 // miss info if auth object has a phone or email associated, and user doesn't
@@ -291,7 +291,7 @@ namespace WelraTix.DorsaZa.Views
             } 
             
             // two factor login
-            else if(isTwoFactor == true 
+            else if(isTwoFactor
                 && !string.IsNullOrEmpty(CurrentAuthObject.email))
             {
                 // check if user email matches
@@ -301,7 +301,7 @@ namespace WelraTix.DorsaZa.Views
                 }
             }
             // phone
-            else if(isTwoFactor == true 
+            else if(isTwoFactor
                 && !string.IsNullOrEmpty(CurrentAuthObject.phone))
             {
                 // check if user phone matches
@@ -312,7 +312,7 @@ namespace WelraTix.DorsaZa.Views
             }
             
 
-            if (isTwoFactor || authorizationType)
+            if (isTwoFactor || isAuthorization)
             {
                 Title = "Authorization";
             }
@@ -322,20 +322,20 @@ namespace WelraTix.DorsaZa.Views
             }
 
             // if we are authorizing and we don't need to show
-            if (authorizationType && !showErrorAuthorized && !showErrorPhone && !showErrorEmail)
+            if (isAuthorization && !showErrorAuthorized && !showErrorPhone && !showErrorEmail)
             {
                 return false;
             }
 
             // request was already fulfilled or denied
-            if (authorizationType && showErrorAuthorized)
+            if (isAuthorization && showErrorAuthorized)
             {
                 ShowAuthorizationInvalid();
                 return true;
             }
 
             // authorization is missing a phone or email
-            else if (authorizationType)
+            else if (isAuthorization)
             {
                 ShowAuthorizationInvalidEmailOrPhone(userPhones);
                 return true;
@@ -522,8 +522,8 @@ namespace WelraTix.DorsaZa.Views
             formattedString.Spans.Add(new Span { Text = "this request.\n", FontAttributes = FontAttributes.None, FontSize = 16 });
 
             string signInValue = CurrentAuthObject.phone;
-            string insensitiveEmail = "*******" + signInValue.Substring(signInValue.Length - 4, 4);
-            string authRequirement = $"No authorized phone # ({insensitiveEmail}) was found in this device.";
+            string insensitivePhone = "*******" + signInValue.Substring(signInValue.Length - 4, 4);
+            string authRequirement = $"No authorized phone # ({insensitivePhone}) was found in this device.";
             formattedString.Spans.Add(new Span { Text = $"{authRequirement}", FontAttributes = FontAttributes.Bold, FontSize = 16 });
             formattedString.Spans.Add(new Span { Text = userPhones.Count == 0 ? "\n\nYou can add a phone # now" : "\n\nAs you can only have one phone #, in order to change it, you need to delete your current one first.", FontAttributes = FontAttributes.None, FontSize = 16 });
 
@@ -710,8 +710,7 @@ namespace WelraTix.DorsaZa.Views
             ResponseAuthObject responseAuthObject = null;
             try
             {
-                var responseFromApi = await ApiCaller.Instance.CallAuthorizeUserLogin(authRequest);
-                responseAuthObject = responseFromApi;
+                responseAuthObject = await ApiCaller.Instance.CallAuthorizeUserLogin(authRequest);
             }
             catch (Exception err)
             {

@@ -606,8 +606,7 @@ namespace WelraTix.DorsaZa.Views
 
         private object IsServiceRunning()
         {
-            var retVal = new { isRunning = true };
-            return retVal;
+            return new { isRunning = true };
         }
 
         private object EnumCircles(string json)
@@ -1320,15 +1319,15 @@ namespace WelraTix.DorsaZa.Views
 
                 foreach (var i in ph.GetPendingInvites())
                 {
-                    var createUnixSeconds = Convert.ToInt64((i.DateCreatedUTC - new DateTime(2000, 1, 1)).TotalSeconds);
-                    var expireUnixSeconds = Convert.ToInt64((i.DateExpiresUTC - new DateTime(2000, 1, 1)).TotalSeconds);
+                    var createdSecsSince2000 = Convert.ToInt64((i.DateCreatedUTC - new DateTime(2000, 1, 1)).TotalSeconds);
+                    var expiresSecsSince2000 = Convert.ToInt64((i.DateExpiresUTC - new DateTime(2000, 1, 1)).TotalSeconds);
 
                     returnObj.Invites.Add(new InviteInfo()
                     {
                         InviteId = i.InviteID,
                         AuthCode = i.AuthCode,
-                        CreatedSecsSince2000 = createUnixSeconds,
-                        ExpiresSecsSince2000 = expireUnixSeconds
+                        CreatedSecsSince2000 = createdSecsSince2000,
+                        ExpiresSecsSince2000 = expiresSecsSince2000
                     });
                 }
 
@@ -1568,13 +1567,13 @@ namespace WelraTix.DorsaZa.Views
                     if (result.Result)
                     {
                         var fmapid = result.StringData1;
-                        var culprit = false;
+                        var deleted = false;
                         lock(_uploadedFilesToCleanup)
                         {
                             if(_uploadedFilesToCleanup.ContainsKey(fmapid))
                             {
-                                culprit = Paths.SafeDelete(toEncypt);
-                                if(culprit)
+                                deleted = Paths.SafeDelete(toEncypt);
+                                if(deleted)
                                 {
                                     _uploadedFilesToCleanup.Remove(fmapid);
                                     var dir = Path.GetDirectoryName(toEncypt);
@@ -2049,11 +2048,11 @@ namespace WelraTix.DorsaZa.Views
                 }
 
                 //NOTE: API aspect filters msgs by the reques't time window
-                var oData1 = new ElapsedTimer("GetMessages");
+                var timer = new ElapsedTimer("GetMessages");
                 try
                 {
                     //NOTE: GetMessagesWithUserIdForObjectContext actually handles null filter logic, but this style is more readable
-                    foreach (var m in ph.GetMessagesWithUserIdForObjectContext(requestObj.TopicId, typeFilters, oData1))
+                    foreach (var m in ph.GetMessagesWithUserIdForObjectContext(requestObj.TopicId, typeFilters, timer))
                     {
                         returnObj.Messages.Add(MsgToMessageInfo(m));
                     }
@@ -2548,14 +2547,14 @@ namespace WelraTix.DorsaZa.Views
 
                 foreach (var submittedCode in requestObj.UnlockCodes)
                 {
-                    var cleartext = EncryptionCore.GenSHA256(submittedCode);
-                    if (!codesClone.Contains(cleartext))
+                    var codeHash = EncryptionCore.GenSHA256(submittedCode);
+                    if (!codesClone.Contains(codeHash))
                     {
                         returnObj.Status.Result = false;
-                        returnObj.Status.Message = "Unlock failed.  Invalid code: " + cleartext;
+                        returnObj.Status.Message = "Unlock failed.  Invalid code: " + codeHash;
                         return returnObj;
                     }
-                    codesClone.Remove(cleartext);
+                    codesClone.Remove(codeHash);
                 }
 
                 mps.UnlockCodes.Clear();
@@ -2872,7 +2871,7 @@ namespace WelraTix.DorsaZa.Views
                 new ReturnStatus()
                 {
                     Result = true,
-                    ErrorCode = 0,
+                    ErrorCode = (int)SdkErrorCode.Success,
                     Message = string.Empty
                 },
                 requestObj.Token);
@@ -3372,8 +3371,8 @@ namespace WelraTix.DorsaZa.Views
                     dic.Add("scope", scope);
                     var content = new StringContent(JsonConvert.SerializeObject(dic), Encoding.UTF8, "application/json");
 
-                    var resJson = await _httpClient.PostAsync(token_endpoint.ToString(), content);
-                    var res = JsonConvert.DeserializeObject<Dictionary<string, string>>(await resJson.Content.ReadAsStringAsync());
+                    var response = await _httpClient.PostAsync(token_endpoint.ToString(), content);
+                    var res = JsonConvert.DeserializeObject<Dictionary<string, string>>(await response.Content.ReadAsStringAsync());
                     if (res.ContainsKey("error"))
                     {
                         returnObj.Status.Result = false;

@@ -20,16 +20,16 @@ namespace WelraTix.DorsaZa.Views
         private async void ScanButton_Clicked(object sender, EventArgs e)
         {
             ZXing.Mobile.MobileBarcodeScanner scanner = new ZXing.Mobile.MobileBarcodeScanner();
-            var task = await scanner.Scan();
-            if (task != null)
+            var result = await scanner.Scan();
+            if (result != null)
             {
-                CheckCode(task.Text);
+                CheckCode(result.Text);
             }
         }
 
         private async void CheckCode(string code)
         {
-            if (!code.StartsWith("import"))
+            if (!code.StartsWith(ApiCaller.DEFAULT_IMPORT))
             {
                 DorsaZaUtils.ShowError("Whoops", "This code is not valid for this app for import");
                 return;

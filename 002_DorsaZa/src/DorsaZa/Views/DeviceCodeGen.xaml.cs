@@ -103,7 +103,7 @@ namespace WelraTix.DorsaZa.Views
 
         private ZXing.Net.Mobile.Forms.ZXingBarcodeImageView GenerateQR(string codeValue)
         {
-            ZXing.Net.Mobile.Forms.ZXingBarcodeImageView _qRcodeImage = new ZXing.Net.Mobile.Forms.ZXingBarcodeImageView
+            QRcodeImage = new ZXing.Net.Mobile.Forms.ZXingBarcodeImageView
             {
                 BarcodeFormat = ZXing.BarcodeFormat.QR_CODE,
                 BarcodeOptions = new ZXing.QrCode.QrCodeEncodingOptions
@@ -115,7 +115,6 @@ namespace WelraTix.DorsaZa.Views
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
-            QRcodeImage = _qRcodeImage;
             QRcodeImage.WidthRequest = 250;
             QRcodeImage.HeightRequest = 250;
             return QRcodeImage;

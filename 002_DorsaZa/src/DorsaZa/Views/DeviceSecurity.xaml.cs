@@ -17,12 +17,12 @@ namespace WelraTix.DorsaZa.Views
         {
             InitializeComponent();
             securitySwitch.IsToggled = ApiSettings.RequireDeviceSecurity;
-            securitySwitch.Toggled += LoginSwitch_Toggled;
+            securitySwitch.Toggled += SecuritySwitch_Toggled;
         }
 
         bool AutoChange = false;
 
-        private async void LoginSwitch_Toggled(object sender, ToggledEventArgs e)
+        private async void SecuritySwitch_Toggled(object sender, ToggledEventArgs e)
         {
             if(AutoChange)
             {

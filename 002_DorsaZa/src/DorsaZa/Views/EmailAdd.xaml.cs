@@ -34,7 +34,7 @@ namespace WelraTix.DorsaZa.Views
         void EnableButtons(bool enable)
         {
             BtnSendEmailVerification.IsEnabled = enable;
-            BtnSendEmailVerification.BackgroundColor = enable == true ? Color.FromHex("#3EBAB6") : Color.LightGray;
+            BtnSendEmailVerification.BackgroundColor = enable ? Color.FromHex("#3EBAB6") : Color.LightGray;
         }
 
         async void BtnSendEmailVerification_Clicked(object sender, EventArgs e)

@@ -86,8 +86,8 @@ namespace WelraTix.DorsaZa.Views
             {
                 foreach (var row in ApiState.CurrentAuthUserInfo.phones)
                 {
-                    var emailText = await DorsaZaUtils.DecryptText(row.encryptedPhone);
-                    cols.Add(new List<string> { Convert.ToString(emailText), "false", "true" });
+                    var phoneText = await DorsaZaUtils.DecryptText(row.encryptedPhone);
+                    cols.Add(new List<string> { phoneText, "false", "true" });
                 }
             }
             catch (Exception) { }

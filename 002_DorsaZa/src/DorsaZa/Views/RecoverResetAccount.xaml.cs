@@ -72,7 +72,7 @@ namespace WelraTix.DorsaZa.Views {
                 double interval = 3;
                 double elapsedTime = interval;
                 progressBar.Progress = interval / totalTime; //some progress to show that we are loading
-                Device.StartTimer(TimeSpan.FromSeconds(3), () =>
+                Device.StartTimer(TimeSpan.FromSeconds(interval), () =>
                 {
                     if (!LeftScreen)
                     {

@@ -146,7 +146,7 @@ namespace WelraTix.DorsaZa.Views
 
         private async Task CheckCode(String code, Boolean isMobile = false)
         {
-            if (code.StartsWith("import"))//device code
+            if (code.StartsWith(ApiCaller.DEFAULT_IMPORT))//device code
             {
                 DorsaZaUtils.ShowError("Device Code detected", "Please go to 'Settings' -> 'My Devices' -> 'Add New Device' to scan this QRCode");
                 return;

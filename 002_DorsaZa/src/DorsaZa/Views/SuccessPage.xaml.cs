@@ -18,7 +18,7 @@ namespace WelraTix.DorsaZa.Views
         private Func<Task> Func;
         private bool IsFromMobile;
         private string IconString;
-        private CancellationTokenSource GoingBackTask = new CancellationTokenSource();
+        private CancellationTokenSource GoingBackCancellation = new CancellationTokenSource();
         private int GoingBackSec = 7;
         public SuccessPage(bool isFail = false, AuthTypes authType = AuthTypes.login, string successSentence = null, Func<Task> function = null, bool isFromMobile = false, string iconString = null)
         {
@@ -42,7 +42,7 @@ namespace WelraTix.DorsaZa.Views
         {
             try
             {
-                GoingBackTask.Cancel();
+                GoingBackCancellation.Cancel();
                 if (Func != null)
                 {
                     await Func();
@@ -124,7 +124,7 @@ namespace WelraTix.DorsaZa.Views
                 goingBackLabel.IsVisible = false;
                 return;
             }
-            Task.Delay(1000, GoingBackTask.Token).ContinueWith((x) =>
+            Task.Delay(1000, GoingBackCancellation.Token).ContinueWith((x) =>
             {
                 if (x.IsCanceled)
                 {

@@ -78,8 +78,7 @@ namespace WelraTix.DorsaZa.Views
                             ResponseAuthObject responseObj = null;
                             try
                             {
-                                var task = await ApiCaller.Instance.CallAuthorizeUserLogin(requestObj);
-                                responseObj = task;
+                                responseObj = await ApiCaller.Instance.CallAuthorizeUserLogin(requestObj);
                             }
                             catch (Exception ex)
                             {
