@@ -56,11 +56,10 @@ namespace WelraTix.Droid.Renderers
                 var intent = fileChooserParams.CreateIntent();
                 intent.PutExtra(Intent.ExtraAllowMultiple, true);
                 activity.StartActivity(intent, MainActivity.FILECHOOSER_RESULTCODE, OnActivityResult);
-                bool result = true;
                 GC.KeepAlive(webView);
                 GC.KeepAlive(filePathCallback);
                 GC.KeepAlive(fileChooserParams);
-                return result;
+                return true;
             }
 
             void OnActivityResult(int requestCode, Result resultCode, Intent data)
